@@ -40,7 +40,9 @@ namespace TelteTo.DAL
         public void Cumulate(ADbOCheckError other)
         {
             // Merges the result of another check on the same field into this one; other fields
-            // throw.
+            // throw. null is the "no error" result of a check and changes nothing.
+            if (other == null)
+                return;
             if (other.Field != Field)
                 throw new Exception("Different Fields cannot cumulate!");
 
