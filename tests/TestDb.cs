@@ -55,6 +55,27 @@ namespace TelteTo.Tests
         }
     }
 
+    public static class Tool
+    {
+        /// <summary>Runs a program of the machine and gives its output; a failing exit code throws.</summary>
+        public static string Run(string file, string args, string dir = null)
+        {
+            var info = new ProcessStartInfo(file, args)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+                WorkingDirectory = dir ?? Environment.CurrentDirectory
+            };
+            using (var p = Process.Start(info))
+            {
+                var err = p.StandardError.ReadToEndAsync();
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Exception(file + " " + args + ": " + err.Result);
+                return output;
+            }
+        }
+    }
+
     /// <summary>Collects what Log writes through Trace while it is alive.</summary>
     public sealed class LogCapture : TraceListener
     {
