@@ -109,15 +109,15 @@ namespace TelteTo.Tools
         private bool CheckCertificate(object sender, X509Certificate certificate, X509Chain chain,
             SslPolicyErrors sslPolicyErrors)
         {
-            // Accepts only certificates without policy errors; any error is logged with the
-            // subject and the connection is refused.
+            // Installed only with IgnoreCertificateValidation: policy errors are logged with the
+            // subject, and the certificate is accepted all the same.
             if (sslPolicyErrors == SslPolicyErrors.None)
                 return true;
 
             Log.Info(
                 $"CheckCertificate, validation errors; Cert: {certificate?.Subject};  sslPolicyErrors: {sslPolicyErrors}");
 
-            return false;
+            return true;
         }
 
         public void Add_TO(params string[] to)
