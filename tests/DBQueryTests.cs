@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Text.RegularExpressions;
-using Mono.Data.Sqlite;
 using TelteTo.DAL;
 using Xunit;
 
@@ -12,9 +11,8 @@ namespace TelteTo.Tests
         [Fact]
         public void SelectWithParameterReadsRowThroughWrapper()
         {
-            using (var con = new SqliteConnection("Data Source=:memory:"))
+            using (var con = TestDb.Open())
             {
-                con.Open();
                 var q = new DBQuery(con, "SELECT 42 AS num, :name AS name");
                 q.SetParamAsString("name", "Anna");
                 q.ExecuteReader();
