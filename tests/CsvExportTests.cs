@@ -32,6 +32,7 @@ namespace TelteTo.Tests
                 var nl = Environment.NewLine;
                 Assert.Equal("Export" + nl + "\"Name\";\"Menge\"" + nl + "\"Heft\";\"2\"" + nl + "\"Block\";\"\"" + nl +
                              "Heft|2" + nl + "Block|" + nl, File.ReadAllText(file));
+                Assert.Throws<IOException>(() => CsvExport.WriteCsvFileFromDataTable("/dev/full", Tabelle(), true, false, "\"", ";"));
             }
             finally
             {
@@ -51,6 +52,12 @@ namespace TelteTo.Tests
             export.WriteCsvStreamFromDataTable(stream, Tabelle());
             Assert.Equal(expected, Encoding.UTF8.GetString(stream.ToArray()));
             Assert.Equal("Titel\r\n" + expected, Encoding.UTF8.GetString(export.GetCsvBytesFromDatatable(Tabelle(), "Titel")));
+
+            var dt = new DataTable();
+            dt.Columns.Add("Name");
+            dt.Rows.Add("O'Brien, Pat");
+            export.CreateHeadLine = false;
+            Assert.Equal("'O''Brien, Pat'\r\n", Encoding.UTF8.GetString(export.GetCsvBytesFromDatatable(dt)));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace TelteTo.Tests
     {
         private static MailBase Mail(string subject)
         {
-            var mail = new MailBase("absender@example.org", "a@example.org; b@example.org", subject, "Hallo Welt");
+            var mail = new MailBase("absender@example.org", "a@example.org; b@example.org,", subject, "Hallo Welt");
             mail.Add_CC("c@example.org");
             mail.Add_BCC("geheim@example.org");
             return mail;

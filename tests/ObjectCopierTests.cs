@@ -16,6 +16,8 @@ namespace TelteTo.Tests
             public string Name { get; set; }
             public int? Alter { get; set; }
             public DateTime Seit { get; set; }
+            public DayOfWeek Ruhetag { get; set; }
+            public DayOfWeek? Liefertag { get; set; }
             public Adresse Wohnort { get; set; }
             public Adresse[] Lieferorte { get; set; }
         }
@@ -25,7 +27,7 @@ namespace TelteTo.Tests
         {
             var src = new Kunde
             {
-                Name = "Anna", Alter = 40, Seit = new DateTime(2020, 1, 2), Wohnort = new Adresse { Ort = "Graz" },
+                Name = "Anna", Alter = 40, Seit = new DateTime(2020, 1, 2), Ruhetag = DayOfWeek.Friday, Liefertag = DayOfWeek.Monday, Wohnort = new Adresse { Ort = "Graz" },
                 Lieferorte = new[] { new Adresse { Ort = "Wien" }, new Adresse { Ort = "Linz" } }
             };
             var dest = new Kunde();
@@ -34,6 +36,8 @@ namespace TelteTo.Tests
             Assert.Equal("Anna", dest.Name);
             Assert.Equal(40, dest.Alter);
             Assert.Equal(new DateTime(2020, 1, 2), dest.Seit);
+            Assert.Equal(DayOfWeek.Friday, dest.Ruhetag);
+            Assert.Equal(DayOfWeek.Monday, dest.Liefertag);
             Assert.NotSame(src.Wohnort, dest.Wohnort);
             Assert.Equal("Graz", dest.Wohnort.Ort);
             Assert.NotSame(src.Lieferorte, dest.Lieferorte);

@@ -69,10 +69,11 @@ namespace TelteTo.Tests
             string file = Path.GetTempFileName();
             try
             {
-                File.WriteAllLines(file, new[] { "<appSettings>", "  <add key=\"Modus\" value=\"Test &amp; mehr\" />", "</appSettings>" });
+                File.WriteAllLines(file, new[] { "<appSettings>", "  <add key=\"Modus\" value=\"Test &amp; mehr\" />", "  <add key=\"Sprache\"", "    value=\"de\" />", "</appSettings>" });
                 var reader = new WebConfigReader(file);
                 Assert.Equal("Test &amp; mehr", reader.GetValue("Modus"));
                 Assert.Equal("", reader.GetValue("modus"));
+                Assert.Equal("", reader.GetValue("Sprache"));
             }
             finally
             {

@@ -78,7 +78,7 @@ namespace TelteTo.Tests
             Assert.Equal("192.168.1.20", ToolBox.ConvertNumberToIpv4(192168001020L));
             Assert.Equal("10.0.0.1", ToolBox.ConvertNumberToIpv4(ToolBox.ConvertIpv4ToNumber("10.0.0.1")));
             Assert.Throws<Exception>(() => ToolBox.ConvertIpv4ToNumber("1.2.3"));
-            Assert.Throws<Exception>(() => ToolBox.ConvertNumberToIpv4(123));
+            Assert.Throws<Exception>(() => ToolBox.ConvertNumberToIpv4(-1));
         }
 
         [Fact]

@@ -210,10 +210,12 @@ namespace TelteTo.Tools
         /// <returns>Checksumme für die übergebene Datei</returns>
         public static string CreateFileChecksum(Byte[] file)
         {
-            SHA256Managed sha = new SHA256Managed();
-            byte[] sha256HashData = sha.ComputeHash(file);
-            string hash = System.BitConverter.ToString(sha256HashData).Replace("-", string.Empty);
-            return hash;
+            using (SHA256Managed sha = new SHA256Managed())
+            {
+                byte[] sha256HashData = sha.ComputeHash(file);
+                string hash = System.BitConverter.ToString(sha256HashData).Replace("-", string.Empty);
+                return hash;
+            }
         }
 
         /// <summary>

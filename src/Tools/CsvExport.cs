@@ -251,6 +251,10 @@ namespace TelteTo.Tools
                 else
                     stringVal = dataObj == null ? "" : dataObj.ToString();    //Trim() lässt leerzeichen an Stellen, bei denen Sie von Bedeutung sind  DATUM TIME
                 
+                // ein Einschlusszeichen im Wert wird verdoppelt, sonst verrutschen beim Lesen die Spalten
+                if (!string.IsNullOrEmpty(einschluss) && stringVal != null)
+                    stringVal = stringVal.Replace(einschluss, einschluss + einschluss);
+
                 line = line + einschluss;
                
                
@@ -293,6 +297,7 @@ namespace TelteTo.Tools
                 catch (Exception ex)
                 {
                     Log.Error("CsvExport.WriteFile - finally", ex);
+                    throw;
                 }
             }
 

@@ -47,12 +47,12 @@ namespace TelteTo.Tools
             List<string> lstAdditionalTo = null;
             var first = to;
             // Recipients may be separated by ';' or ','; commas become semicolons before
-            // splitting. Entries are neither trimmed nor filtered, so an empty entry from a
-            // trailing separator is passed on as it is.
+            // splitting. Entries are not trimmed; empty entries, such as one after a trailing
+            // separator, are dropped.
             if (to.Contains(";") || to.Contains(","))
             {
                 to = to.Replace(",", ";");
-                lstAdditionalTo = new List<string>(to.Split(';'));
+                lstAdditionalTo = new List<string>(to.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                 first = lstAdditionalTo[0];
                 lstAdditionalTo.RemoveAt(0);
             }

@@ -98,7 +98,8 @@ namespace TelteTo.Tools
         public static bool IsSimpleType(Type t)
         {
             // Matching is by substring of the full name, so Nullable<int> and DateTimeOffset also
-            // count as simple.
+            // count as simple. Enums, nullable or not, are simple too.
+            if ((Nullable.GetUnderlyingType(t) ?? t).IsEnum) return true;
             string tKeyName = t.FullName;
             if (tKeyName.Contains("System.String")) return true;
             if (tKeyName.Contains("System.Boolean")) return true;

@@ -258,7 +258,7 @@ namespace TelteTo.Tools
         {
             string zParam = ipAsNumber.ToString();
 
-            if (zParam.Length > 12 || zParam.Length < 10)
+            if (zParam.Length > 12 || ipAsNumber < 0)
                 throw new Exception(ipAsNumber.ToString() + " - ist keine gültige IP-Adresse!");
 
             zParam = zParam.PadLeft(12, '0');
@@ -558,6 +558,7 @@ namespace TelteTo.Tools
         public static bool TestDbConnection<T>(string connectionString, ref T con, bool tryReconnect = true) where T : IDbConnection
         {
             IDataReader rdr = null;
+            IDbCommand cmd = null;
             try
             {
                 try
@@ -572,7 +573,7 @@ namespace TelteTo.Tools
                     if (t.Name.Contains("OracleConnection"))
                         zTestCommand += " from dual";
 
-                    var cmd = con.CreateCommand();
+                    cmd = con.CreateCommand();
                     cmd.CommandText = zTestCommand;
                     rdr = cmd.ExecuteReader();
                     rdr.Read();
@@ -597,6 +598,7 @@ namespace TelteTo.Tools
             finally
             {
                 rdr?.Close();
+                cmd?.Dispose();
             }
 
             return true;

@@ -37,7 +37,7 @@ namespace TelteTo.Tools
             {
                 // Plain text match, case-sensitive: the first line containing key="..." wins, in
                 // any element, and the value attribute must be on that same line in double quotes.
-                // A missing key gives "".
+                // A missing key, or a value attribute missing from that line, gives "".
                 if (line.IndexOf("key=\"" + key + "\"") >= 0)
                 {
                     return ReadValueFromLine(line);
@@ -56,6 +56,8 @@ namespace TelteTo.Tools
             // Takes the first value="..." on the line without decoding, so entities such as &amp;
             // come back as written.
             int valPos = line.IndexOf("value=\"");
+            if (valPos < 0)
+                return resultVal;
             valPos += "value=\"".Length;
             int valEndPos = line.IndexOf("\"", valPos);
             resultVal = line.Substring(valPos, valEndPos - valPos);
