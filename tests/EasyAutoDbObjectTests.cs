@@ -31,6 +31,9 @@ namespace TelteTo.Tests
                 Assert.Equal(0.25, a.Gewicht);
                 Assert.Equal(new DateTime(2024, 2, 29, 14, 5, 9), a.Datum);
                 Assert.Equal(new byte[] { 1, 2, 255 }, a.Bild);
+
+                new RekursivArtikel { ID = 8, Name = "Mappe" }.Save(con);
+                Assert.Equal("Mappe", EasyAutoDbObject.GetLoadedObject<RekursivArtikel>(con, 8).Name);
             }
         }
 

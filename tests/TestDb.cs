@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Reflection;
 using System.Text;
 using Mono.Data.Sqlite;
 using TelteTo.DAL;
@@ -28,6 +29,16 @@ namespace TelteTo.Tests
     {
         protected override string GetOptimisticLockingColumnName() => "Version";
         protected override bool IncrementVersionnumberOnUpdate() => true;
+    }
+
+    /// <summary>The same row with its fields collected type by type through the base types.</summary>
+    public class RekursivArtikel : Artikel
+    {
+        protected override BindingFlags GetBindingflagsForFields(out bool recurse)
+        {
+            recurse = true;
+            return BindingFlags.Public | BindingFlags.Instance;
+        }
     }
 
     public static class TestDb

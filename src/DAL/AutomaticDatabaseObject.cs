@@ -684,7 +684,9 @@ namespace TelteTo.DAL
 
 		private void CollectFields(Type t, List<string> ignore, BindingFlags flags, bool recurse)
 		{
-			foreach (var FI in t.GetFields(flags))
+			// With recurse each type gives only its own fields, as its base types are collected
+			// on their own.
+			foreach (var FI in t.GetFields(recurse ? flags | BindingFlags.DeclaredOnly : flags))
 			{
 				if(ignore != null && ignore.Contains(FI.Name)) continue;
 				// A field literally named "loaded" is never mapped. The Loaded state belongs to

@@ -151,9 +151,10 @@ namespace TelteTo.DAL
             // Sets only the session's action via dbms_application_info.set_action. Any failure,
             // such as on a connection that is not Oracle, is logged and swallowed so the caller
             // continues.
+            IDbCommand cmd1 = null;
             try
             {
-                IDbCommand cmd1 = con.CreateCommand();
+                cmd1 = con.CreateCommand();
                 cmd1.CommandText = "dbms_application_info.set_action";
                 cmd1.CommandType = CommandType.StoredProcedure;
 
@@ -166,6 +167,8 @@ namespace TelteTo.DAL
             }
             catch (Exception e)
             { Log.Error("DBQuery.SetOracleConnectionInfo", e); }
+            finally
+            { cmd1?.Dispose(); }
         }
         /// <summary>
         /// Ein- zweizeilige Aufrufe von dbms_application_info.set_action resp dbms_application_info.set_module
@@ -175,9 +178,10 @@ namespace TelteTo.DAL
         {
             // Sets module and action together in one set_module call. Failures are logged and
             // swallowed as above.
+            IDbCommand cmd1 = null;
             try
             {
-                IDbCommand cmd1 = con.CreateCommand();
+                cmd1 = con.CreateCommand();
                 cmd1.CommandText = "dbms_application_info.set_module";
                 cmd1.CommandType = CommandType.StoredProcedure;
 
@@ -194,6 +198,8 @@ namespace TelteTo.DAL
             }
             catch (Exception e)
             { Log.Error("DBQuery.SetOracleConnectionInfo", e); }
+            finally
+            { cmd1?.Dispose(); }
         }
         #endregion  
         public virtual System.Data.IDbCommand GetCommand()
@@ -332,11 +338,13 @@ namespace TelteTo.DAL
                 List.Sort(new ParamsComparerByNameLength());
 
                 // The prefix that matched for one parameter is tried first for the next one. ":"
-                // and then "?" are checked, but "@" is taken without a check. A name that still
-                // does not occur is only logged further down.
+                // and then "?" are checked, but "@" is taken without a check, so after "@" the next
+                // parameter starts again at ":". A name that still does not occur is only logged
+                // further down.
                 string paramprefix = ":";
                 foreach (IDataParameter item in List)
                 {
+                    if (paramprefix == "@") paramprefix = ":";
                     string pName = paramprefix + item.ParameterName;
                     if (!sres.Contains(pName))
                     {
