@@ -10,6 +10,7 @@ using Xunit;
 
 namespace TelteTo.Tests
 {
+    [Collection("Mono-Zertifikate")]
     public class CryptTests
     {
         private static readonly byte[] Abc = Encoding.ASCII.GetBytes("abc");

@@ -11,7 +11,9 @@ using Xunit;
 
 namespace TelteTo.Tests
 {
-    /// <summary>MailBase's settings are static, so its tests stay in this one class and run one after another.</summary>
+    /// <summary>MailBase's settings are static, so its tests stay in this one class and run one after another.
+    /// Mono's TLS reads the same certificate stores that CryptTests fills, so both share one collection.</summary>
+    [Collection("Mono-Zertifikate")]
     public class MailBaseTests
     {
         private static MailBase Mail(string subject)
