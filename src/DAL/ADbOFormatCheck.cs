@@ -6,13 +6,13 @@ namespace TelteTo.DAL
     {
         private string field;
         private string regEx;
-        private string examle;
+        private string example;
 
         public ADbOFormatCheck(string fld, string rEx, string expl)
         {
             field = fld;
             regEx = rEx;
-            examle = expl;
+            example = expl;
         }
 
         public ADbOCheckError CheckFieldValue(object val)
@@ -33,7 +33,7 @@ namespace TelteTo.DAL
             {
                 ADbOCheckError cErr = new ADbOCheckError(field);
                 cErr.FormatOk = false;
-                cErr.FormatExample = examle;
+                cErr.FormatExample = example;
                 return cErr;
             }
             return null;

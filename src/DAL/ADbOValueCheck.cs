@@ -25,11 +25,11 @@ namespace TelteTo.DAL
                 return null;
 
             // Convert.ToDecimal throws for values that are not numeric.
-            decimal is64Bit = Convert.ToDecimal(val);
+            decimal decVal = Convert.ToDecimal(val);
 
             // Bounds are inclusive; a null bound makes its comparison false, so that side is
             // unchecked. Example: min 1, max null rejects 0 and accepts 1000.
-            if (is64Bit < minValue || is64Bit > maxValue)
+            if (decVal < minValue || decVal > maxValue)
             {
                 ADbOCheckError cErr = new ADbOCheckError(field);
                 cErr.MinMaxOk = false;

@@ -812,8 +812,8 @@ namespace TelteTo.DAL
 			}
 			else if (typeName.Contains(typeof(short).FullName))
 			{
-				var intVal = (short?)val;
-				cmd.SetParam(DbType.Int16, fi.Name, intVal);
+				var shortVal = (short?)val;
+				cmd.SetParam(DbType.Int16, fi.Name, shortVal);
 			}
 			else if (typeName.Contains(typeof(double).FullName))
 			{

@@ -151,24 +151,24 @@ namespace TelteTo.DAL
             // Sets only the session's action via dbms_application_info.set_action. Any failure,
             // such as on a connection that is not Oracle, is logged and swallowed so the caller
             // continues.
-            IDbCommand cmd1 = null;
+            IDbCommand cmd = null;
             try
             {
-                cmd1 = con.CreateCommand();
-                cmd1.CommandText = "dbms_application_info.set_action";
-                cmd1.CommandType = CommandType.StoredProcedure;
+                cmd = con.CreateCommand();
+                cmd.CommandText = "dbms_application_info.set_action";
+                cmd.CommandType = CommandType.StoredProcedure;
 
-                IDbDataParameter pout;
+                IDbDataParameter par;
                 // The parameter name must match the procedure's argument name.
-                pout = cmd1.CreateParameter(); pout.ParameterName = "action_name";
-                pout.Value = dbmsApplicationInfoAction; pout.DbType = DbType.String;
-                cmd1.Parameters.Add(pout);
-                cmd1.ExecuteNonQuery();
+                par = cmd.CreateParameter(); par.ParameterName = "action_name";
+                par.Value = dbmsApplicationInfoAction; par.DbType = DbType.String;
+                cmd.Parameters.Add(par);
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             { Log.Error("DBQuery.SetOracleConnectionInfo", e); }
             finally
-            { cmd1?.Dispose(); }
+            { cmd?.Dispose(); }
         }
         /// <summary>
         /// Ein- zweizeilige Aufrufe von dbms_application_info.set_action resp dbms_application_info.set_module
@@ -178,28 +178,28 @@ namespace TelteTo.DAL
         {
             // Sets module and action together in one set_module call. Failures are logged and
             // swallowed as above.
-            IDbCommand cmd1 = null;
+            IDbCommand cmd = null;
             try
             {
-                cmd1 = con.CreateCommand();
-                cmd1.CommandText = "dbms_application_info.set_module";
-                cmd1.CommandType = CommandType.StoredProcedure;
+                cmd = con.CreateCommand();
+                cmd.CommandText = "dbms_application_info.set_module";
+                cmd.CommandType = CommandType.StoredProcedure;
 
-                IDbDataParameter pout;
-                pout = cmd1.CreateParameter(); pout.ParameterName = "module_name";
-                pout.Value = dbmsApplicationModule; pout.DbType = DbType.String;
-                cmd1.Parameters.Add(pout);
+                IDbDataParameter par;
+                par = cmd.CreateParameter(); par.ParameterName = "module_name";
+                par.Value = dbmsApplicationModule; par.DbType = DbType.String;
+                cmd.Parameters.Add(par);
 
-                pout = cmd1.CreateParameter(); pout.ParameterName = "action_name";
-                pout.Value = dbmsApplicationInfoAction; pout.DbType = DbType.String;
-                cmd1.Parameters.Add(pout);
+                par = cmd.CreateParameter(); par.ParameterName = "action_name";
+                par.Value = dbmsApplicationInfoAction; par.DbType = DbType.String;
+                cmd.Parameters.Add(par);
 
-                cmd1.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             { Log.Error("DBQuery.SetOracleConnectionInfo", e); }
             finally
-            { cmd1?.Dispose(); }
+            { cmd?.Dispose(); }
         }
         #endregion  
         public virtual System.Data.IDbCommand GetCommand()
@@ -210,7 +210,7 @@ namespace TelteTo.DAL
             if (m_Cmd == null)
             {
                 if (m_Connection == null) throw new Exception("Keine Connection!");
-                m_Cmd = (System.Data.IDbCommand)m_Connection.CreateCommand();
+                m_Cmd = m_Connection.CreateCommand();
                 m_Cmd.CommandText = this.m_Sql;
                 // 1800 seconds is 30 minutes. Callers can change it through CommandTimeout.
                 m_Cmd.CommandTimeout = 1800; //30 Minuten
@@ -325,24 +325,24 @@ namespace TelteTo.DAL
 
                 string sres = cmd.CommandText;
                 if (!log) return sres;
-                ArrayList List = new ArrayList();
+                ArrayList paramList = new ArrayList();
 
                 foreach (IDataParameter item in this.Parameters)
                 {
-                    List.Add(item);
+                    paramList.Add(item);
                 }
                 // Longest names are replaced first, so a short name cannot eat the front of a
                 // longer one. With "id" and "idx", replacing ":id" first would turn ":idx" into
                 // the value of id followed by "x". Names of equal length compare as 0, and their
                 // order after this sort is not fixed.
-                List.Sort(new ParamsComparerByNameLength());
+                paramList.Sort(new ParamsComparerByNameLength());
 
                 // The prefix that matched for one parameter is tried first for the next one. ":"
                 // and then "?" are checked, but "@" is taken without a check, so after "@" the next
                 // parameter starts again at ":". A name that still does not occur is only logged
                 // further down.
                 string paramprefix = ":";
-                foreach (IDataParameter item in List)
+                foreach (IDataParameter item in paramList)
                 {
                     if (paramprefix == "@") paramprefix = ":";
                     string pName = paramprefix + item.ParameterName;
@@ -451,7 +451,7 @@ namespace TelteTo.DAL
         }
         public IDbDataParameter CreateParameter()
         {
-            return (IDbDataParameter)GetCommand().CreateParameter();
+            return GetCommand().CreateParameter();
         }
         /// <summary>
         /// Setting a connection also creates the command if none exists yet, using the new

@@ -56,7 +56,7 @@ namespace TelteTo.DAL
         {
             sql += GetIdColumnName() + ", ";
             values += GetParameterPrefix() + GetIdColumnName() + ", ";
-            cmd.SetParam(DbType.Int64, GetIdColumnName(), (object)this.ID);
+            cmd.SetParam(DbType.Int64, GetIdColumnName(), this.ID);
 
             base.ExtendCreateInsert(cmd, ref sql, ref values);
         }
@@ -91,11 +91,11 @@ namespace TelteTo.DAL
         {
             String selText = "SELECT ";
             var first = true;
-            foreach (String catVar in GetFields().Keys)
+            foreach (String fieldName in GetFields().Keys)
             {
                 if (!first) selText += ", ";
                 first = false;
-                selText += catVar;
+                selText += fieldName;
             }
             selText += ", " + GetIdColumnName();
             return selText;
