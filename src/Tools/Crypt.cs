@@ -100,11 +100,11 @@ namespace TelteTo.Tools
                     tripleDesCryptoServiceProvider.Key = passwordDeriveBytes.CryptDeriveKey("RC2", "MD5", 128, new byte[8]);
                     using (MemoryStream memoryStream = new MemoryStream(sourceString.Length * 2))
                     {
-                        using (CryptoStream stream2 = new CryptoStream(memoryStream, tripleDesCryptoServiceProvider.CreateEncryptor(), CryptoStreamMode.Write))
+                        using (CryptoStream cryptoStream = new CryptoStream(memoryStream, tripleDesCryptoServiceProvider.CreateEncryptor(), CryptoStreamMode.Write))
                         {
-                            var rgbpttext = System.Text.Encoding.UTF8.GetBytes(sourceString);
-                            stream2.Write(rgbpttext, 0, rgbpttext.Length);
-                            stream2.FlushFinalBlock();
+                            var plainBytes = System.Text.Encoding.UTF8.GetBytes(sourceString);
+                            cryptoStream.Write(plainBytes, 0, plainBytes.Length);
+                            cryptoStream.FlushFinalBlock();
 
                             var buffer = new byte[memoryStream.Length];
                             memoryStream.Position = 0;
@@ -113,7 +113,7 @@ namespace TelteTo.Tools
                             if (i != memoryStream.Length)
                                 throw new Exception(string.Format("EncryptString: read ({0}) ist unterschidlich zur Länge ms.Length ({1})!", i, memoryStream.Length));
 
-                            stream2.Close();
+                            cryptoStream.Close();
 
                             return Convert.ToBase64String(buffer);
                         }
@@ -140,10 +140,10 @@ namespace TelteTo.Tools
 
                     using (MemoryStream memoryStream = new MemoryStream(encryptedString.Length))
                     {
-                        using (CryptoStream stream2 = new CryptoStream(memoryStream, tripleDesCryptoServiceProvider.CreateDecryptor(), CryptoStreamMode.Write))
+                        using (CryptoStream cryptoStream = new CryptoStream(memoryStream, tripleDesCryptoServiceProvider.CreateDecryptor(), CryptoStreamMode.Write))
                         {                           
-                            stream2.Write(buffer, 0, buffer.Length);
-                            stream2.FlushFinalBlock();
+                            cryptoStream.Write(buffer, 0, buffer.Length);
+                            cryptoStream.FlushFinalBlock();
 
                             var buffer2 = new byte[memoryStream.Length];
                             memoryStream.Position = 0;
@@ -152,7 +152,7 @@ namespace TelteTo.Tools
                             if (numBytes != memoryStream.Length)
                                 throw new Exception(string.Format("DecryptString: read ({0}) ist unterschidlich zur Länge ms.Length ({1})!", numBytes, memoryStream.Length));
 
-                            stream2.Close();
+                            cryptoStream.Close();
 
                             return System.Text.Encoding.UTF8.GetString(buffer2);
                         }

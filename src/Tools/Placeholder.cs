@@ -46,7 +46,7 @@ namespace TelteTo.Tools
 
             // The order matters: replacing the bare "%%Name" form first would eat the start of
             // "%%Name%%" and "[%%Name%%]" and leave stray "%%" or brackets behind.
-            zString = zString.Replace("[%%" + this.Name + "%%]", this.Value);
+            zString = zString.Replace(LINKE_KLAMMER + DOUBLE_PROZENT + this.Name + DOUBLE_PROZENT + RECHTE_KLAMMER, this.Value);
             zString = zString.Replace(DOUBLE_PROZENT + this.Name + DOUBLE_PROZENT, this.Value);
             // The open form also matches the start of longer names; with Name "X" the text "%%XY"
             // becomes Value + "Y".
@@ -64,9 +64,9 @@ namespace TelteTo.Tools
             string zString = inPut;
             // Placeholders apply in array order, so later ones also see text inserted by earlier
             // ones.
-            foreach (Placeholder ref1 in replacings)
+            foreach (Placeholder placeholder in replacings)
             {
-                zString = ref1.DoReplacing(zString);
+                zString = placeholder.DoReplacing(zString);
             }
             return zString;
         }

@@ -239,14 +239,14 @@ namespace TelteTo.Tools
 
         public static long ConvertIpv4ToNumber(string ipAdress)
         {
-            string[] msg = ipAdress.Split('.');
-            if (msg.Length != 4)
+            string[] blocks = ipAdress.Split('.');
+            if (blocks.Length != 4)
                 throw new Exception(ipAdress + " - ist keine gültige IP-Adresse!");
 
             string sResult = "";
             for (int i = 0; i < 4; i++)
             {
-                sResult = sResult + msg[i].PadLeft(3, '0');
+                sResult = sResult + blocks[i].PadLeft(3, '0');
             }
 
             long num = long.Parse(sResult);
@@ -578,19 +578,19 @@ namespace TelteTo.Tools
                     rdr = cmd.ExecuteReader();
                     rdr.Read();
                 }
-                catch (Exception t)
+                catch (Exception e)
                 {
                     if (!tryReconnect)
                     {
-                        Log.Warning("TestDbConnection - keine Verbindung", t);
+                        Log.Warning("TestDbConnection - keine Verbindung", e);
                         return false;
                     }
 
-                    Log.Warning("TestDbConnection - keine Verbindung, versuche reconnect", t);
+                    Log.Warning("TestDbConnection - keine Verbindung, versuche reconnect", e);
                     // A successful reconnect replaces con through ref and the method reports true.
                     if (!ConnectDB(connectionString, ref con))
                     {
-                        Log.Error("Keine Verbindung zur DB", t);
+                        Log.Error("Keine Verbindung zur DB", e);
                         return false;
                     }
                 }
